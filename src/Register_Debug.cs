@@ -11,7 +11,7 @@ namespace Agilent.NPIM943X.Debug
         /// <summary>
         /// Static, so every Register_Debug instance shares one FTDI connection.
         /// </summary>
-        public static Agilent.NPITestbase.FTDIoperation.FTDI_Op myFTDI = new Agilent.NPITestbase.FTDIoperation.FTDI_Op();
+        public static FTDI_Op myFTDI = new FTDI_Op();
         public const int MAX_CONTROLS_NUM = 100;
 
         public string[] textbox_string_save = new string[MAX_CONTROLS_NUM];
@@ -190,7 +190,7 @@ namespace Agilent.NPIM943X.Debug
                     }
 
                 }
-                System.Threading.Thread.Sleep(100);
+                Thread.Sleep(100);
 
             }
             // -999 is the failure sentinel. Callers compare against it, and a real reading lies
@@ -281,7 +281,7 @@ namespace Agilent.NPIM943X.Debug
                     }
 
                 }
-                System.Threading.Thread.Sleep(MAX_CONTROLS_NUM);
+                Thread.Sleep(MAX_CONTROLS_NUM);
 
             }
             if (SendCmd_flag == 0)
@@ -337,7 +337,7 @@ namespace Agilent.NPIM943X.Debug
                     return BufferByte_end;
                 }
 
-                DataBuffer_long = (DataBuffer_long << (REGISTER_BYTE_LENGTH * 8)) + System.Convert.ToInt64(DataBuffer_string, 16); //给long 32bit of the end assignment
+                DataBuffer_long = (DataBuffer_long << (REGISTER_BYTE_LENGTH * 8)) + Convert.ToInt64(DataBuffer_string, 16); //给long 32bit of the end assignment
                 byte[] BufferByte = new byte[DATABUFFER_BYTE_LENGTH];
 
                 // The 6 zero bits pad the frame at its low end, so the sent bits start at the top
