@@ -181,8 +181,7 @@ namespace Agilent.NPIM943X.Debug
                 Status_Reg = Read_Data(Status_Reg_address);
                 if (Status_Reg != "")
                 {
-                    int StatusRegdatainValue = 0;
-                    StatusRegdatainValue = Convert.ToInt32(Status_Reg, 16);
+                    int StatusRegdatainValue = Convert.ToInt32(Status_Reg, 16);
                     if ((StatusRegdatainValue & 1) == 1)
                     {
                         SendCmd_flag = 1;
@@ -204,10 +203,9 @@ namespace Agilent.NPIM943X.Debug
             {
                 Status_Reg = Read_Data(ABUS_Value_address);
                 double readABUSdata = Convert.ToInt64(Status_Reg, 16);
-                double CalcReadABUSdata = 0;
                 // Maps the 16-bit count onto ±10 V: 0 gives -10 V, 32768 gives 0 V, and 65535
                 // gives about +9.9997 V.
-                CalcReadABUSdata = readABUSdata * 20 / 65536 - 10;
+                double CalcReadABUSdata = readABUSdata * 20 / 65536 - 10;
 
                 return CalcReadABUSdata;
             }
@@ -223,8 +221,7 @@ namespace Agilent.NPIM943X.Debug
             // Failure yields an empty string instead of a number.
             if (CalcReadABUSdata == -999)
             {
-                strReadABUS = "";
-                return strReadABUS;
+                return "";
             }
             else
             {
@@ -272,8 +269,7 @@ namespace Agilent.NPIM943X.Debug
                 Status_Reg = Read_Data(Status_Reg_address);
                 if (Status_Reg != "")
                 {
-                    int StatusRegdatainValue = 0;
-                    StatusRegdatainValue = Convert.ToInt32(Status_Reg, 16);
+                    int StatusRegdatainValue = Convert.ToInt32(Status_Reg, 16);
                     if ((StatusRegdatainValue & 1) == 1)
                     {
                         SendCmd_flag = 1;
@@ -294,12 +290,10 @@ namespace Agilent.NPIM943X.Debug
             {
                 Status_Reg = Read_Data(ABUS_Value_address);
                 double RFIOTempVaule = Convert.ToInt64(Status_Reg, 16);
-                double CalcReadABUSdata = 0;
-                CalcReadABUSdata = RFIOTempVaule * 20 / 65536 - 10;
+                double CalcReadABUSdata = RFIOTempVaule * 20 / 65536 - 10;
 
-                double temperature;
                 // Scaled at 100 per volt with no offset, so 0.25 V becomes 25.
-                temperature = CalcReadABUSdata * 100;
+                double temperature = CalcReadABUSdata * 100;
 
                 return temperature;
             }
@@ -317,7 +311,6 @@ namespace Agilent.NPIM943X.Debug
         {
             long DataBuffer_long = 0;//寄存器地址、读写位和数据依次拼接到该long中
 
-            DataBuffer_long = 0;
             DataBuffer_long <<= REGISTER_ADDRESS_BIT_LENGTH;    //寄存器地址长度
             // Register_Address must be 0–63 to stay inside its 6-bit field. Larger values spill
             // into higher bits of the frame.
@@ -332,9 +325,7 @@ namespace Agilent.NPIM943X.Debug
                 if (DataBuffer_string.Length > REGISTER_BYTE_LENGTH * 2)
                 {
                     MessageBox.Show("Input Data is not matched with Bit_length");    //输入的数据长度超出限制
-                    byte[] BufferByte_end = new byte[1];
-
-                    return BufferByte_end;
+                    return new byte[1];
                 }
 
                 DataBuffer_long = (DataBuffer_long << (REGISTER_BYTE_LENGTH * 8)) + Convert.ToInt64(DataBuffer_string, 16); //给long 32bit of the end assignment
