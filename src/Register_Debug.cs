@@ -262,9 +262,8 @@ namespace Agilent.NPIM943X.Debug
             Write_Data(strcontent, Command_Reg_address); //Send Command
 
 
-            // READ_BIT_LENGTH (10) serves here as the poll count and MAX_CONTROLS_NUM (100) as the
-            // delay in ms. Changing either constant also changes this timeout, which is about 1 s.
-            for (int i = 0; i < READ_BIT_LENGTH; i++)
+            // Polls status bit 0 up to 10 times, 100 ms apart, so it gives up after about 1 s.
+            for (int i = 0; i < 10; i++)
             {
                 Status_Reg = Read_Data(Status_Reg_address);
                 if (Status_Reg != "")
@@ -277,7 +276,7 @@ namespace Agilent.NPIM943X.Debug
                     }
 
                 }
-                Thread.Sleep(MAX_CONTROLS_NUM);
+                Thread.Sleep(100);
 
             }
             if (SendCmd_flag == 0)
